@@ -159,7 +159,7 @@ namespace VelleTix
         /// <summary>
         /// Resets every control to idle, then shows the last recorded pass times and, when a test
         /// is already running on the new drive, resumes its progress display. A null value leaves
-        /// the tab blank.
+        /// the tab blank, its buttons disabled.
         /// </summary>
         public WDDM.WdDrive Drive
         {
@@ -167,9 +167,9 @@ namespace VelleTix
             {
                 try
                 {
-                    PART_Extended_Button.IsEnabled = true;
-                    PART_SMART_Button.IsEnabled = true;
-                    PART_Quick_Button.IsEnabled = true;
+                    PART_Extended_Button.IsEnabled = (null != value);
+                    PART_SMART_Button.IsEnabled = (null != value);
+                    PART_Quick_Button.IsEnabled = (null != value);
                     PART_Quick_Label.Text = WDLocale.LocaleMgr.Instance.LookupString("QUICK_TEST_btn", "");
                     PART_Extended_Label.Text = WDLocale.LocaleMgr.Instance.LookupString("EXTENDED_TEST_btn", "");
                     PART_SMART_Passed_Label.Visibility = System.Windows.Visibility.Hidden;
