@@ -196,8 +196,8 @@ namespace VelleTix
                             {
                                 // The stored QWORD is a FILETIME; values that fail to convert are
                                 // skipped by the catch.
-                                DateTime _date_time_ = DateTime.FromFileTime(Convert.ToInt64(value_of_key));
-                                PART_QuickStatus.Text = string.Format("{0} {1}", WDLocale.LocaleMgr.Instance.LookupString("QUICK_TEST_PASSED_HISTORICAL_prg", ""), _date_time_.ToString(string.IsNullOrWhiteSpace(DateTimeFormat) ? "F" : DateTimeFormat));
+                                DateTime last_passed = DateTime.FromFileTime(Convert.ToInt64(value_of_key));
+                                PART_QuickStatus.Text = string.Format("{0} {1}", WDLocale.LocaleMgr.Instance.LookupString("QUICK_TEST_PASSED_HISTORICAL_prg", ""), last_passed.ToString(string.IsNullOrWhiteSpace(DateTimeFormat) ? "F" : DateTimeFormat));
                             }
                         }
                         catch { }
@@ -206,8 +206,8 @@ namespace VelleTix
                             object value_of_key = Microsoft.Win32.Registry.GetValue(Program.ExtendedDiagnosticsKey, _Drive.DeviceUniqueId, null);
                             if (value_of_key != null)
                             {
-                                DateTime _date_time_ = DateTime.FromFileTime(Convert.ToInt64(value_of_key));
-                                PART_Extended.Text = string.Format("{0} {1}", WDLocale.LocaleMgr.Instance.LookupString("EXTENDED_TEST_PASSED_HISTORICAL_prg", ""), _date_time_.ToString(string.IsNullOrWhiteSpace(DateTimeFormat) ? "F" : DateTimeFormat));
+                                DateTime last_passed = DateTime.FromFileTime(Convert.ToInt64(value_of_key));
+                                PART_Extended.Text = string.Format("{0} {1}", WDLocale.LocaleMgr.Instance.LookupString("EXTENDED_TEST_PASSED_HISTORICAL_prg", ""), last_passed.ToString(string.IsNullOrWhiteSpace(DateTimeFormat) ? "F" : DateTimeFormat));
                             }
                         }
                         catch { }
