@@ -30,7 +30,7 @@ namespace VelleTix
         /// enabled only during a quick test. The localized format may contain "%%", which is
         /// collapsed to "%" after formatting.
         /// </summary>
-        private void ShowTimeRemaining(int percentComplete)
+        private void ShowProgress(int percentComplete)
         {
             string str = String.Empty;
             if (PART_Quick_Button.IsEnabled)
@@ -59,7 +59,7 @@ namespace VelleTix
                 // arriving after completion or cancel are dropped.
                 if ((null != _Drive) && (System.Windows.Visibility.Visible == Visibility) && e.DeviceUniqueId.Equals(_Drive.DeviceUniqueId) && (false == PART_SMART_Button.IsEnabled))
                 {
-                    ShowTimeRemaining(e.PercentComplete);
+                    ShowProgress(e.PercentComplete);
 
                     if (e.HasErrors)
                     {
