@@ -83,10 +83,8 @@ namespace VelleTix
                 string item_to_process = arg.ToLower();
                 if (item_to_process.StartsWith("locale"))
                 {
-                    string value;
                     string[] parsed = item_to_process.Split(new char[] { ' ', '\r', '\n', '=' }, StringSplitOptions.RemoveEmptyEntries);
-                    string key = parsed[0];
-                    value = (parsed.Length > 1) ? parsed[1] : String.Empty;
+                    string value = (parsed.Length > 1) ? parsed[1] : String.Empty;
                     if (!String.IsNullOrEmpty(value))
                     {
                         try
