@@ -248,7 +248,7 @@ namespace VelleTix
                                     break;
                                 default:
                                     PART_SMART_Button.IsEnabled = true;
-                                    PART_SMART_Button.IsEnabled = true;
+                                    PART_Quick_Button.IsEnabled = true;
                                     PART_Extended_Button.IsEnabled = true;
                                     PART_Extended_Progress.Visibility = System.Windows.Visibility.Hidden;
                                     PART_Quick_Progress.Visibility = System.Windows.Visibility.Hidden;
